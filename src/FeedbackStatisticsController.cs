@@ -50,10 +50,10 @@ namespace GALREVAN.BaseFeedback.ExtendApis
         {
             // ExecuteFunction supplies the requesting user and an optional application id to the
             // lambda, and its awaited value is returned as the action result.
-            var result = await base.ExecuteFunction<IEnumerable<FeedbackStatisticalByObject>>(async (RequestUser user, Guid? applicationId) =>
+            return await base.ExecuteFunction<IEnumerable<FeedbackStatisticalByObject>>(async (RequestUser user, Guid? applicationId) =>
             {
                 // The model building and the service call run together on a thread-pool thread.
-                var response = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     // queryString defaults to "{ }", which decodes to a model with default values.
                     // Both queryString and filter must hold a JSON object, because the assignments
@@ -82,13 +82,9 @@ namespace GALREVAN.BaseFeedback.ExtendApis
                     data.CurrentPage = page;
                     // The application id handed in by ExecuteFunction wins. The user's own
                     // ApplicationId is used only when that id is null.
-                    var result = _feedbackStatisticsService.GetAllStatisticalByObject(applicationId ?? user.ApplicationId, data);
-
-                    return result;
+                    return _feedbackStatisticsService.GetAllStatisticalByObject(applicationId ?? user.ApplicationId, data);
                 });
-                return response;
             });
-            return result;
         }
 
         /// <summary>
@@ -103,9 +99,9 @@ namespace GALREVAN.BaseFeedback.ExtendApis
             [FromQuery] int page = 1, [FromQuery] int size = 20, [FromQuery] string sort = "", [FromQuery] string queryString = "{ }",
             [FromQuery] string filter = "")
         {
-            var result = await base.ExecuteFunction<IEnumerable<FeedbackStatisticalByCategory>>(async (RequestUser user, Guid? applicationId) =>
+            return await base.ExecuteFunction<IEnumerable<FeedbackStatisticalByCategory>>(async (RequestUser user, Guid? applicationId) =>
             {
-                var response = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     var data = JsonSerializer.Deserialize<FeedbackQueryModel>(queryString);
                     if (!string.IsNullOrWhiteSpace(filter))
@@ -123,13 +119,9 @@ namespace GALREVAN.BaseFeedback.ExtendApis
                     data.Sort = sort;
                     data.PageSize = size;
                     data.CurrentPage = page;
-                    var result = _feedbackStatisticsService.GetAllStatisticalByCategory(applicationId ?? user.ApplicationId, data);
-
-                    return result;
+                    return _feedbackStatisticsService.GetAllStatisticalByCategory(applicationId ?? user.ApplicationId, data);
                 });
-                return response;
             });
-            return result;
         }
 
         /// <summary>
@@ -144,9 +136,9 @@ namespace GALREVAN.BaseFeedback.ExtendApis
             [FromQuery] int page = 1, [FromQuery] int size = 20, [FromQuery] string sort = "", [FromQuery] string queryString = "{ }",
             [FromQuery] string filter = "")
         {
-            var result = await base.ExecuteFunction<IEnumerable<FeedbackStatisticalByStatus>>(async (RequestUser user, Guid? applicationId) =>
+            return await base.ExecuteFunction<IEnumerable<FeedbackStatisticalByStatus>>(async (RequestUser user, Guid? applicationId) =>
             {
-                var response = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     var data = JsonSerializer.Deserialize<FeedbackQueryModel>(queryString);
                     if (!string.IsNullOrWhiteSpace(filter))
@@ -164,14 +156,9 @@ namespace GALREVAN.BaseFeedback.ExtendApis
                     data.Sort = sort;
                     data.PageSize = size;
                     data.CurrentPage = page;
-                    var result = _feedbackStatisticsService.GetAllStatisticalByStatus(applicationId ?? user.ApplicationId, data);
-
-                    return result;
+                    return _feedbackStatisticsService.GetAllStatisticalByStatus(applicationId ?? user.ApplicationId, data);
                 });
-                return response;
             });
-            return result;
-
         }
 
         /// <summary>
@@ -185,7 +172,7 @@ namespace GALREVAN.BaseFeedback.ExtendApis
             [FromQuery] int page = 1, [FromQuery] int size = 20, [FromQuery] string sort = "", [FromQuery] string queryString = "{ }",
             [FromQuery] string filter = "")
         {
-            var result = await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? applicationId) =>
+            return await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? applicationId) =>
             {
                 var data = JsonSerializer.Deserialize<FeedbackQueryModel>(queryString);
                 if (!string.IsNullOrWhiteSpace(filter))
@@ -215,7 +202,6 @@ namespace GALREVAN.BaseFeedback.ExtendApis
                 return File(memoryStream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "Thong_ke_so_luong_phan_anh_theo_don_vi.xlsx");
 
             });
-            return result;
         }
 
         /// <summary>
@@ -228,7 +214,7 @@ namespace GALREVAN.BaseFeedback.ExtendApis
             [FromQuery] int page = 1, [FromQuery] int size = 20, [FromQuery] string sort = "", [FromQuery] string queryString = "{ }",
             [FromQuery] string filter = "")
         {
-            var result = await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? applicationId) =>
+            return await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? applicationId) =>
             {
                 var data = JsonSerializer.Deserialize<FeedbackQueryModel>(queryString);
                 if (!string.IsNullOrWhiteSpace(filter))
@@ -252,7 +238,6 @@ namespace GALREVAN.BaseFeedback.ExtendApis
                 return File(memoryStream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "Thong_ke_so_luong_phan_anh_theo_linh_vuc.xlsx");
 
             });
-            return result;
         }
 
         /// <summary>
@@ -266,9 +251,9 @@ namespace GALREVAN.BaseFeedback.ExtendApis
             [FromQuery] int page = 1, [FromQuery] int size = 20, [FromQuery] string sort = "", [FromQuery] string queryString = "{ }",
             [FromQuery] string filter = "")
         {
-            var result = await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? applicationId) =>
+            return await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? applicationId) =>
             {
-                var response = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     var data = JsonSerializer.Deserialize<FeedbackQueryModel>(queryString);
                     if (!string.IsNullOrWhiteSpace(filter))
@@ -291,9 +276,7 @@ namespace GALREVAN.BaseFeedback.ExtendApis
                     Response.Headers.Add("Access-Control-Expose-Headers", "Content-Disposition");
                     return File(memorystream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "Thong_ke_so_luong_phan_anh_theo_trang_thai.xlsx");
                 });
-                return response;
             });
-            return result;
         }
 
         /// <summary>
@@ -307,7 +290,7 @@ namespace GALREVAN.BaseFeedback.ExtendApis
             [FromQuery] int page = 1, [FromQuery] int size = 20, [FromQuery] string sort = "", [FromQuery] string queryString = "{ }",
             [FromQuery] string filter = "")
         {
-            var result = await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? ApplicationId) =>
+            return await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? ApplicationId) =>
             {
                 var data = JsonSerializer.Deserialize<FeedbackQueryModel>(queryString);
                 if (!string.IsNullOrWhiteSpace(filter))
@@ -332,7 +315,6 @@ namespace GALREVAN.BaseFeedback.ExtendApis
                 Response.Headers.Add("Access-Control-Expose-Headers", "Content-Disposition");
                 return File(memorystream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "Bao_cao_phan_anh_theo_don_vi.xlsx");
             });
-            return result;
         }
 
         /// <summary>
@@ -346,7 +328,7 @@ namespace GALREVAN.BaseFeedback.ExtendApis
             [FromQuery] int page = 1, [FromQuery] int size = 20, [FromQuery] string sort = "", [FromQuery] string queryString = "{ }",
             [FromQuery] string filter = "")
         {
-            var result = await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? ApplicationId) =>
+            return await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? ApplicationId) =>
             {
                 var data = JsonSerializer.Deserialize<FeedbackQueryModel>(queryString);
                 if (!string.IsNullOrWhiteSpace(filter))
@@ -370,7 +352,6 @@ namespace GALREVAN.BaseFeedback.ExtendApis
                 Response.Headers.Add("Access-Control-Expose-Headers", "Content-Disposition");
                 return File(memorystream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "Bao_cao_phan_anh_theo_linh_vuc.xlsx");
             });
-            return result;
         }
 
         /// <summary>
@@ -384,7 +365,7 @@ namespace GALREVAN.BaseFeedback.ExtendApis
             [FromQuery] int page = 1, [FromQuery] int size = 20, [FromQuery] string sort = "", [FromQuery] string queryString = "{ }",
             [FromQuery] string filter = "")
         {
-            var result = await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? ApplicationId) =>
+            return await base.ExecuteFunction<FileContentResult>(async (RequestUser user, Guid? ApplicationId) =>
             {
                 var data = JsonSerializer.Deserialize<FeedbackQueryModel>(queryString);
                 if (!string.IsNullOrWhiteSpace(filter))
@@ -408,7 +389,6 @@ namespace GALREVAN.BaseFeedback.ExtendApis
                 Response.Headers.Add("Access-Control-Expose-Headers", "Content-Disposition");
                 return File(memorystream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "Bao_cao_phan_anh_theo_trang_thai.xlsx");
             });
-            return result;
         }
     }
 }
