@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using GALREVAN.Framework.ApiUtils.Authentication;
@@ -44,12 +45,12 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
                 {
                     return actionResult;
                 }
-                return Ok(new ResponseList<object> { Code = 200, Message = "Success", Data = result as IEnumerable<object> });
+                return Ok(new ResponseList<object> { Code = StatusCodes.Status200OK, Message = "Success", Data = result as IEnumerable<object> });
             }
             catch (Exception ex)
             {
                 _logger.LogError(ex, "{Message}", ex.Message);
-                return BadRequest(new ResponseList<object> { Code = 400, Message = ex.Message });
+                return BadRequest(new ResponseList<object> { Code = StatusCodes.Status400BadRequest, Message = ex.Message });
             }
         }
     }
